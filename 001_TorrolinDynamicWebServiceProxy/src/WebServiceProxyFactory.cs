@@ -1,0 +1,28 @@
+namespace Torrolin.DynamicWebServiceProxy
+{
+    using Torrolin.DynamicWebServiceProxy.Core;
+    using Torrolin.DynamicWebServiceProxy.Core.Entities;
+
+    public class WebServiceProxyFactory
+    {
+        /// <summary>
+        /// Returns a fresh proxy instance on every call; nothing is cached or shared.
+        /// </summary>
+        public static IDynamicWebServiceProxy GetWebServiceProxy(TorrolinComponentConnectionType connectionType)
+        {
+            switch (connectionType)
+            {
+                case TorrolinComponentConnectionType.WCF:
+                    return new DynamicWcfProxy.DynamicWcfProxy();
+                case TorrolinComponentConnectionType.SOAP:
+                    return new DynamicSoapProxy.DynamicSoapProxy();
+                case TorrolinComponentConnectionType.REST:
+                    return new DynamicRestProxy.DynamicRestProxy();
+                default:
+                    // Any other connection type, including values outside the enum, yields null,
+                    // so callers must check the result before use.
+                    return null;
+            }
+        }
+    }
+}

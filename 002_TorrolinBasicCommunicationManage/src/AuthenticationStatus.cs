@@ -1,0 +1,8 @@
+namespace Torrolin.BasicCommunicationManager
+{
+    public enum AuthenticationStatus
+    {
+        OK,
+        ERR,
+    }
+}
