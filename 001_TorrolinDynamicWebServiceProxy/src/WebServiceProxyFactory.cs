@@ -12,11 +12,11 @@ namespace Torrolin.DynamicWebServiceProxy
         {
             switch (connectionType)
             {
-                case TorrolinComponentConnectionType.WCF:
+                case TorrolinComponentConnectionType.Wcf:
                     return new DynamicWcfProxy.DynamicWcfProxy();
-                case TorrolinComponentConnectionType.SOAP:
+                case TorrolinComponentConnectionType.Soap:
                     return new DynamicSoapProxy.DynamicSoapProxy();
-                case TorrolinComponentConnectionType.REST:
+                case TorrolinComponentConnectionType.Rest:
                     return new DynamicRestProxy.DynamicRestProxy();
                 default:
                     // Any other connection type, including values outside the enum, yields null,

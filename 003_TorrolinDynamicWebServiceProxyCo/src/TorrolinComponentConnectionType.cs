@@ -14,6 +14,7 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
         /// </summary>
         Soap,
         Rest,
-        Wcf
+        Wcf,
+        LMS
     }
 }

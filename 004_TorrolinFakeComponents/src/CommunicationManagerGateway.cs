@@ -43,7 +43,7 @@ namespace Torrolin.FakeComponents
                                          // the process.
                                          try
                                          {
-                                             ExecuteRestRequest("message", message);
+                                             ExecuteRestRequest("Message", message);
                                          }
                                          catch (Exception ex)
                                          {

@@ -529,6 +529,7 @@ namespace Torrolin.FakeComponents
 
         public void InitializeServices()
         {
+            MessageRepository.Initialize();
         }
     }
 }

@@ -475,6 +475,7 @@ namespace Torrolin.FakeComponents
 
         public void InitializeServices()
         {
+            MessageRepository.Initialize();
         }
     }
 

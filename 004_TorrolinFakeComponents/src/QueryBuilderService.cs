@@ -3,7 +3,6 @@ using System.IO;
 using System.ServiceModel;
 using System.Text;
 using System.Xml;
-using Torrolin.FakeComponents.Common;
 using Torrolin.FakeComponents.Services;
 using log4net;
 

@@ -1,17 +1,17 @@
-using System.Data;
+using System.Data.Common;
 using NHibernate.Connection;
 
 namespace Torrolin.BasicCommunicationManager.Services
 {
     public class SqLiteInMemoryConnectionProvider : DriverConnectionProvider
     {
-        public static IDbConnection Connection = null;
-        public override IDbConnection GetConnection()
+        public static DbConnection Connection = null;
+        public override DbConnection GetConnection()
         {
             return Connection ?? (Connection = base.GetConnection());
         }
 
-        public override void CloseConnection(IDbConnection conn)
+        public override void CloseConnection(DbConnection conn)
         {
             return;
         }

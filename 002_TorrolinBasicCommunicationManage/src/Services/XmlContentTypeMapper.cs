@@ -11,8 +11,10 @@ namespace Torrolin.BasicCommunicationManager.Services
                 return WebContentFormat.Raw;
             if (contentType.Equals("text/xml", StringComparison.InvariantCultureIgnoreCase))
                 return WebContentFormat.Raw;
-            //This is the default:
-            return WebContentFormat.Default;
+            //The choice that Default makes on .NET, which Mono does not take:
+            if (contentType.IndexOf("json", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return WebContentFormat.Json;
+            return WebContentFormat.Raw;
         }
 
     }

@@ -1,4 +1,4 @@
-using System.Data;
+using System.Data.Common;
 using NHibernate.Connection;
 
 namespace Torrolin.FakeComponents.Services
@@ -9,16 +9,16 @@ namespace Torrolin.FakeComponents.Services
     /// </summary>
     public class SqLiteInMemoryConnectionProvider : DriverConnectionProvider
     {
-        public static IDbConnection Connection = null;
+        public static DbConnection Connection = null;
 
-        public override IDbConnection GetConnection()
+        public override DbConnection GetConnection()
         {
             // The first call opens the connection and every later call reuses it; this check is
             // not synchronised.
             return Connection ?? (Connection = base.GetConnection());
         }
 
-        public override void CloseConnection(IDbConnection conn)
+        public override void CloseConnection(DbConnection conn)
         {
             //don't close it because when the connection is closed it looses all the sessions include the one set for the tests.
         }

@@ -13,7 +13,9 @@ namespace Torrolin.FakeComponents.Services {
                 return WebContentFormat.Raw;
             else if (contentType.Equals("text/xml", StringComparison.InvariantCultureIgnoreCase))
                 return WebContentFormat.Raw;
-            return WebContentFormat.Default;
+            else if (contentType.IndexOf("json", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                return WebContentFormat.Json;
+            return WebContentFormat.Raw;
         }
 
     }
