@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -78,14 +79,16 @@ namespace Torrolin.Tests
         }
 
         /// <summary>
-        /// The message of that kind that the Communication Manager stored with the text, once it
-        /// has been sent on or has failed.
+        /// The message that the Communication Manager stored with all the texts, of that kind
+        /// unless null, once it has been sent on or has failed.
         /// </summary>
-        internal static QueueMessage Received(string messageType, string text)
+        internal static QueueMessage Received(string messageType, params string[] texts)
         {
+            var criteria = texts.Select(text => (ICriterion)Restrictions.Like("MessageContent", "%" + text + "%")).ToList();
+            if (messageType != null)
+                criteria.Add(Restrictions.Eq("MessageType", messageType));
             QueueMessage message = null;
-            Eventually(() => (message = QueueMessage.FindFirst(Restrictions.Eq("MessageType", messageType),
-                                                               Restrictions.Like("MessageContent", "%" + text + "%"))) != null
+            Eventually(() => (message = QueueMessage.FindFirst(criteria.ToArray())) != null
                              && (message.ResponseContent != null || message.Error != null));
             return message;
         }
