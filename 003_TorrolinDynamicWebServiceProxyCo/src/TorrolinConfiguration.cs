@@ -110,9 +110,15 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
             var configuration = new TorrolinConfiguration();
             // Each kind pairs a namespace with an XPath whose prefixes must match a Prefix in
             // DefaultNamespaces below, e.g. intuilms maps to the DMLMS schema.
-            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdateRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Learner" });
-            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdatePollingRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Learners" });
-            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "UseRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:UseEnv" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdatePushRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Learner[@pushType='true']" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdatePullRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Learner[not(@pushType='true')]" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdatePollingRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:Learners" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdatePollingResponse", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Learners" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "UseEnvRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:UseEnv" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "UsePerfRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:UsePerf" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "AuthRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:Authentication" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "AuthResponse", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Authentication" });
+            configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "RecommendationRequest", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:Recommendation" });
             configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "UseResponse", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:UseEnv" });
             configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LearnerUpdateResponse", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLPM.xsd", XPathRecognition = "/intuilpm:TORROLIN/intuilpm:Learner" });
             configuration.MessageTypes.Add(new TorrolinMessageType() { Name = "LoreResponse", NamespaceRecognition = "http://www.torrolin.eu/public/intui_DMLMS.xsd", XPathRecognition = "/intuilms:TORROLIN/intuilms:Lore" });
@@ -133,7 +139,28 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
             // these strings must match entries defined in this configuration exactly.
             configuration.Routes.Add(new TorrolinRoute()
             {
-                SourceMessageType = "LearnerUpdateRequest",
+                SourceMessageType = "LearnerUpdatePullRequest",
+                DestinationComponentName = "LPM",
+                MethodNameToBeCall = "LearnerUpdate"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "LearnerUpdatePushRequest",
+                DestinationComponentName = "LPM",
+                MethodNameToBeCall = "PushLearnerUpdate"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "LearnerUpdatePollingRequest",
+                DestinationComponentName = "LMS",
+                MethodNameToBeCall = "LearnerUpdate"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "LearnerUpdatePollingResponse",
                 DestinationComponentName = "LPM",
                 MethodNameToBeCall = "LearnerUpdate"
 
@@ -142,9 +169,37 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
             // LPM under the same method name.
             configuration.Routes.Add(new TorrolinRoute()
             {
-                SourceMessageType = "UseRequest",
+                SourceMessageType = "UseEnvRequest",
                 DestinationComponentName = "LMS",
                 MethodNameToBeCall = "Use"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "UsePerfRequest",
+                DestinationComponentName = "LMS",
+                MethodNameToBeCall = "Use"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "AuthRequest",
+                DestinationComponentName = "LMS",
+                MethodNameToBeCall = "Authentication"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "AuthResponse",
+                DestinationComponentName = "LPM",
+                MethodNameToBeCall = "Authentication"
+
+            });
+            configuration.Routes.Add(new TorrolinRoute()
+            {
+                SourceMessageType = "RecommendationRequest",
+                DestinationComponentName = "TorrolinEngine",
+                MethodNameToBeCall = "Recommendation"
 
             });
             configuration.Routes.Add(new TorrolinRoute()
@@ -233,7 +288,7 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
         }
 
         /// <summary>
-        /// Engine component exposing only Recommendation; no default route targets it.
+        /// Engine component exposing only Recommendation, the route of RecommendationRequest.
         /// </summary>
         private static TorrolinComponent GetDefaultTorrolinEngineService()
         {
@@ -263,8 +318,8 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
         }
 
         /// <summary>
-        /// LPM lists Recommendation in addition to the six methods LMS has; no default route calls
-        /// it.
+        /// LPM lists Recommendation and PushLearnerUpdate in addition to the seven methods LMS has;
+        /// no default route calls Recommendation.
         /// </summary>
         private static TorrolinComponent GetDefaultLpmService()
         {
@@ -338,6 +393,24 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
                                                               { new TorrolinServiceMethodParameter() 
                                                                   {Name="requestXml" ,Type="String",Value="[message]",ValueIsConstant=false}}
 
+                                            },
+                                        new TorrolinComponentService()
+                                            {
+                                                Name = "PushLearnerUpdate",
+                                                ReturnType="String",
+                                                ParamList=new List<TorrolinServiceMethodParameter>()
+                                                              { new TorrolinServiceMethodParameter() 
+                                                                  {Name="requestXml" ,Type="String",Value="[message]",ValueIsConstant=false}}
+
+                                            },
+                                        new TorrolinComponentService()
+                                            {
+                                                Name = "Authentication",
+                                                ReturnType="String",
+                                                ParamList=new List<TorrolinServiceMethodParameter>()
+                                                              { new TorrolinServiceMethodParameter() 
+                                                                  {Name="requestXml" ,Type="String",Value="[message]",ValueIsConstant=false}}
+
                                             }
                                     }
                        };
@@ -406,6 +479,15 @@ namespace Torrolin.DynamicWebServiceProxy.Core.Entities
                                             new TorrolinComponentService()
                                             {
                                                 Name = "Tug",
+                                                ReturnType="String",
+                                                ParamList=new List<TorrolinServiceMethodParameter>()
+                                                              { new TorrolinServiceMethodParameter() 
+                                                                  {Name="requestXml" ,Type="String",Value="[message]",ValueIsConstant=false}}
+
+                                            },
+                                        new TorrolinComponentService()
+                                            {
+                                                Name = "Authentication",
                                                 ReturnType="String",
                                                 ParamList=new List<TorrolinServiceMethodParameter>()
                                                               { new TorrolinServiceMethodParameter() 
