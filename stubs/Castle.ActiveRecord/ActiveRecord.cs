@@ -123,8 +123,7 @@ namespace Castle.ActiveRecord
         {
             ISessionFactory factory;
             lock (ActiveRecordStarter.Factories)
-                if (!ActiveRecordStarter.Factories.TryGetValue(entityType, out factory))
-                    throw new InvalidOperationException(entityType.Name + " is not initialized by ActiveRecordStarter");
+                factory = ActiveRecordStarter.Factories[entityType];
             if (_current != null)
                 return work(_current.Session(factory));
             using (var scope = new TransactionScope(TransactionMode.New, IsolationLevel.Unspecified, OnDispose.Commit))
