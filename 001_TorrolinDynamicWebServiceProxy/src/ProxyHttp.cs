@@ -33,7 +33,15 @@ namespace Torrolin.DynamicWebServiceProxy
         /// </summary>
         internal static string PostPayload(string url, string contentType, Dictionary<string, object> parameters)
         {
-            return Post(url, string.IsNullOrEmpty(contentType) ? "application/xml" : contentType, ToText(parameters.Values.Single()));
+            return Post(url, XmlContentType(contentType), ToText(parameters.Values.Single()));
+        }
+
+        /// <summary>
+        /// The method's content type, or application/xml where it has none.
+        /// </summary>
+        internal static string XmlContentType(string contentType)
+        {
+            return string.IsNullOrEmpty(contentType) ? "application/xml" : contentType;
         }
 
         /// <summary>

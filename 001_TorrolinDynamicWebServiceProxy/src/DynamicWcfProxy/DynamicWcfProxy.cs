@@ -14,8 +14,7 @@ namespace Torrolin.DynamicWebServiceProxy.DynamicWcfProxy
         {
             if (methodSubtype == ProxyHttp.PayloadXml)
                 return ProxyHttp.PostPayload(endPointUrl + methodName, contentType, parameters);
-            return ProxyHttp.Post(endPointUrl + methodName, string.IsNullOrEmpty(contentType) ? "application/xml" : contentType,
-                                  ProxyHttp.Wrap(methodName, parameters));
+            return ProxyHttp.Post(endPointUrl + methodName, ProxyHttp.XmlContentType(contentType), ProxyHttp.Wrap(methodName, parameters));
         }
     }
 }
