@@ -345,7 +345,7 @@ namespace Torrolin.FakeComponents
         }        
 
         /// <summary>
-        /// Lore and Tug requests are looked up in the intuirr namespace, not intuilpm.
+        /// Lore and Tug requests are looked up in the intuirr or intuilpm namespace, or in none.
         /// </summary>
         public Stream Lore(Stream request)
         {
@@ -356,7 +356,7 @@ namespace Torrolin.FakeComponents
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
                 XmlNamespaceManager xmlnsManager;
                 xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
-                XmlNode loreNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Lore | /TORROLIN/Lore", xmlnsManager);
+                XmlNode loreNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Lore | /intuilpm:TORROLIN/intuilpm:Lore | /TORROLIN/Lore", xmlnsManager);
                 if (loreNode != null && loreNode.Attributes != null)
                 {
                     string mId, uId;
@@ -453,7 +453,7 @@ namespace Torrolin.FakeComponents
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
                 XmlNamespaceManager xmlnsManager;
                 xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
-                XmlNode tugNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Tug | /TORROLIN/Tug", xmlnsManager);
+                XmlNode tugNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Tug | /intuilpm:TORROLIN/intuilpm:Tug | /TORROLIN/Tug", xmlnsManager);
                 if (tugNode != null && tugNode.Attributes != null)
                 {
                     string mId = tugNode.Attributes["mId"].Value;

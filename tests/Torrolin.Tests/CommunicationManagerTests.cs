@@ -39,6 +39,18 @@ namespace Torrolin.Tests
             Assert.Contains("<intuilms:LoMapping mId=\"" + mId + "\"", answer);
         }
 
+        [Theory]
+        [InlineData("Lore")]
+        [InlineData("Tug")]
+        public void LpmLoreAndTugAreAnsweredByTheLms(string element)
+        {
+            string mId = Guid.NewGuid().ToString();
+
+            string answer = Programs.PostXml(Cm + element, Programs.Lpm(element, "mId=\"" + mId + "\" uId=\"u1\""));
+
+            Assert.Contains("<intuilms:" + element + " uId=\"u1\" mId=\"" + mId + "\" retVal=\"OK\"", answer);
+        }
+
         [Fact]
         public void DelayedTugResponseIsAnsweredByTheLpm()
         {
