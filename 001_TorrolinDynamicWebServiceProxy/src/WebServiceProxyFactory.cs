@@ -13,14 +13,14 @@ namespace Torrolin.DynamicWebServiceProxy
             switch (connectionType)
             {
                 case TorrolinComponentConnectionType.Wcf:
+                case TorrolinComponentConnectionType.LMS:
                     return new DynamicWcfProxy.DynamicWcfProxy();
                 case TorrolinComponentConnectionType.Soap:
                     return new DynamicSoapProxy.DynamicSoapProxy();
                 case TorrolinComponentConnectionType.Rest:
                     return new DynamicRestProxy.DynamicRestProxy();
                 default:
-                    // Any other connection type, including values outside the enum, yields null,
-                    // so callers must check the result before use.
+                    // A value outside the enum yields null, so callers must check the result before use.
                     return null;
             }
         }

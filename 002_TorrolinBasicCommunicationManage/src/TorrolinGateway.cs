@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using Torrolin.BasicCommunicationManager.Entities;
 using Torrolin.BasicCommunicationManager.Services;
 using Torrolin.BasicCommunicationManager.Util;
@@ -102,11 +103,15 @@ namespace Torrolin.BasicCommunicationManager
 				throw new Exception("Method doesn't exist");
 			}
 
-			var xmlContent = XmlUtils.Load(message);
+			// An init call carries no message and is not a received one: nothing is parsed or stored
+			var xmlContent = persistedMessage == null ? new XmlDocument() : XmlUtils.Load(message);
 
-			persistedMessage.ServiceName = xmlContent.DocumentElement != null ? xmlContent.DocumentElement.Name : string.Empty;
-			persistedMessage.TimeStamp = DateTime.Now;
-			persistedMessage.Save();
+			if (persistedMessage != null)
+			{
+				persistedMessage.ServiceName = xmlContent.DocumentElement != null ? xmlContent.DocumentElement.Name : string.Empty;
+				persistedMessage.TimeStamp = DateTime.Now;
+				persistedMessage.Save();
+			}
 
 			if (!string.IsNullOrEmpty(messageType.XPathResponsesEndpointValue) &&
 			    !string.IsNullOrEmpty(messageType.XPathMessageIdValue))
@@ -215,6 +220,9 @@ namespace Torrolin.BasicCommunicationManager
 
 				
 				string response = wsProxy.ProcessSendMessage(service.EndPoint, service.ServiceName, method.Name, methosSubType, method.ContentType, wsParams, paramTypeList);
+
+				if (persistedMessage == null)
+					return response;
 				
 				if(!string.IsNullOrEmpty(route.FixedResponse))
 					response = route.FixedResponse; 
