@@ -13,9 +13,9 @@ namespace Torrolin.FakeComponents
 		Stream StoreLso(Stream request);
 		
 		/// <summary>
-		/// The method is written "Get"; itemId is bound from the query string.
+		/// itemId is bound from the query string.
 		/// </summary>
-		[WebInvoke(Method="Get", UriTemplate="GetLso?itemId={itemId}")]
+		[WebInvoke(Method="GET", UriTemplate="GetLso?itemId={itemId}")]
 		[OperationContract]
 		Stream GetLso(string itemId);
 	}

@@ -1,6 +1,7 @@
 namespace Torrolin.FakeComponents
 {
     using System;
+    using System.Security;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Linq;
@@ -197,7 +198,7 @@ namespace Torrolin.FakeComponents
 	                                <intuilpm:UseEnv uId=""{1}"" mId=""{2}"" rId=""{0}"">
 		                                <intuilpm:Data name=""lName""/>
 	                                </intuilpm:UseEnv>
-                                </intuilpm:TORROLIN>", learnerMId, learnerUId, Guid.NewGuid());
+                                </intuilpm:TORROLIN>", SecurityElement.Escape(learnerMId), SecurityElement.Escape(learnerUId), Guid.NewGuid());
 
                     this.CommunicationManagerGateway.SendMessage(url);
 
@@ -252,7 +253,7 @@ namespace Torrolin.FakeComponents
 	                                <intuilpm:UseEnv uId=""{0}"" mId=""{1}"" rId=""{2}"">
 		                                <intuilpm:Data name=""lName""/>
 	                                </intuilpm:UseEnv>
-                                </intuilpm:TORROLIN>", learnerUId, Guid.NewGuid(), learnerMId);
+                                </intuilpm:TORROLIN>", SecurityElement.Escape(learnerUId), Guid.NewGuid(), SecurityElement.Escape(learnerMId));
 
                     this.CommunicationManagerGateway.SendMessage(url);
 
@@ -284,7 +285,7 @@ namespace Torrolin.FakeComponents
 	                                <intuilpm:UseEnv uId=""{1}"" mId=""{0}"" rId=""{2}"">
 		                                <intuilpm:Data name=""lName""/>
 	                                </intuilpm:UseEnv>
-                                </intuilpm:TORROLIN>", Guid.NewGuid(), uId, mId)))
+                                </intuilpm:TORROLIN>", Guid.NewGuid(), SecurityElement.Escape(uId), SecurityElement.Escape(mId))))
                         {
                             this.CommunicationManagerGateway.SendMessage(message);
                             Console.WriteLine("{0} END LpmService.LearnerUpdate for polling user", DateTime.Now);
@@ -338,7 +339,7 @@ namespace Torrolin.FakeComponents
                                              <intuilpm:Lso mId=""{0}"" uId=""{1}"" rId=""{2}"">
                                                     <intuilpm:LsoFile><![CDATA[ file content goes here ]]></intuilpm:LsoFile>
                                                 </intuilpm:Lso>
-                                             </intuilpm:TORROLIN>", learnerMId, learnerUId, learnerRId);
+                                             </intuilpm:TORROLIN>", SecurityElement.Escape(learnerMId), SecurityElement.Escape(learnerUId), SecurityElement.Escape(learnerRId));
                     this.CommunicationManagerGateway.SendMessage(url);
 
                     Console.WriteLine("{0} END LpmService.Use", DateTime.Now);
@@ -442,8 +443,7 @@ namespace Torrolin.FakeComponents
         /// Text that parses as XML is returned as is; anything else, such as "OK", is wrapped in
         /// TORROLIN/ResponseText. For example, "OK" becomes
         /// &lt;TORROLIN&gt;&lt;ResponseText&gt;OK&lt;/ResponseText&gt;&lt;/TORROLIN&gt;. The text is
-        /// inserted without escaping, so an error message containing '&lt;' or '&amp;' produces a
-        /// reply that is not well-formed.
+        /// inserted escaped.
         /// </summary>
         private Stream GetResponseXmlFromString(string response)
         {
@@ -454,7 +454,7 @@ namespace Torrolin.FakeComponents
             }
             catch (Exception)
             {
-                return this.GetStreamFromString(String.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", response));
+                return this.GetStreamFromString(String.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", SecurityElement.Escape(response)));
             }
         }
 

@@ -1,6 +1,7 @@
 namespace Torrolin.FakeComponents
 {
     using System;
+    using System.Security;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using Torrolin.FakeComponents.Services;
@@ -40,7 +41,7 @@ namespace Torrolin.FakeComponents
                                  xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLsoRepo.xsd http://www.torrolin.de/public/intui_DMLsoRepo.xsd""
                                  xmlns:intuilsr=""http://www.torrolin.eu/public/intui_DMLsoRepo.xsd"">    
                                     <intuilsr:LsoResponse mId=""{0}"" uId=""{1}"" rId=""{2}"" lsoFileUri=""{3}""/>
-                                </intuilsr:TORROLIN>", Guid.NewGuid(), uId, rId, "getLsoUri");
+                                </intuilsr:TORROLIN>", Guid.NewGuid(), SecurityElement.Escape(uId), SecurityElement.Escape(rId), "getLsoUri");
                     // A new gateway is created per message because this service keeps no gateway
                     // of its own.
                     var communicationManagerGateway = new CommunicationManagerGateway();
@@ -86,7 +87,7 @@ namespace Torrolin.FakeComponents
             }
             catch (Exception)
             {
-                return this.GetStreamFromString(String.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", response));
+                return this.GetStreamFromString(String.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", SecurityElement.Escape(response)));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.ServiceModel;
 using System.Text;
 using System.Xml;
@@ -39,7 +40,7 @@ namespace Torrolin.FakeComponents
                                     <intuiqb:ReasoningResults mId=""{0}"" uId=""{1}"" rId=""{2}"">
                                          <intuiqb:Results><![CDATA[ arbitrary data goes here ]]></intuiqb:Results>
                                     </intuiqb:ReasoningResults>
-                                </intuiqb:TORROLIN>",Guid.NewGuid(),uId,rId);
+                                </intuiqb:TORROLIN>",Guid.NewGuid(),SecurityElement.Escape(uId),SecurityElement.Escape(rId));
                     // Sending returns immediately; the reply says nothing about whether the
                     // message was delivered.
                     var cmGw = new CommunicationManagerGateway();
@@ -64,7 +65,7 @@ namespace Torrolin.FakeComponents
             NotificationService.PublishNotification(notification);
         }
         /// <summary>
-        /// Returns valid XML as is and wraps anything else unescaped inside a ResponseText element,
+        /// Returns valid XML as is and wraps anything else escaped inside a ResponseText element,
         /// so "OK" becomes
         /// &lt;TORROLIN&gt;&lt;ResponseText&gt;OK&lt;/ResponseText&gt;&lt;/TORROLIN&gt;.
         /// </summary>
@@ -77,7 +78,7 @@ namespace Torrolin.FakeComponents
             }
             catch (Exception)
             {
-                return GetStreamFromString(string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", response));
+                return GetStreamFromString(string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", SecurityElement.Escape(response)));
             }
         }
         private Stream GetStreamFromString(string value)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.ServiceModel;
 using System.Text;
 using System.Xml;
@@ -33,7 +34,7 @@ namespace Torrolin.FakeComponents
                     var uId = requestNode.Attributes["uId"].Value;
                     // Format slots: {0} is rId, {1} is uId, {2} is a fresh Guid used as mId, so
                     // each outgoing message gets a new message id. rId and uId are inserted
-                    // without escaping.
+                    // escaped.
                     var lore = String.Format(@"<intuirr:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                  xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMRR.xsd http://www.torrolin.de/public/intui_DMRR.xsd""
                                  xmlns:intuirr=""http://www.torrolin.eu/public/intui_DMRR.xsd"">    
@@ -41,7 +42,7 @@ namespace Torrolin.FakeComponents
                                         <intuirr:LorePrio loId=""LO4711"" value=""42""/>
                                         <intuirr:LorePrio loId=""LO4712"" value=""50""/>
                                     </intuirr:Lore>
-                                </intuirr:TORROLIN>",rId,uId,Guid.NewGuid());
+                                </intuirr:TORROLIN>",SecurityElement.Escape(rId),SecurityElement.Escape(uId),Guid.NewGuid());
                     // A new gateway for each message; both sends run on separate threads, so Lore
                     // and Tug may arrive in either order.
                     var cmGw = new CommunicationManagerGateway();
@@ -55,7 +56,7 @@ namespace Torrolin.FakeComponents
                                     <intuirr:MType>1</intuirr:MType>
                                     <intuirr:MData>Good Morning, dear Learner!</intuirr:MData>
                                 </intuirr:Tug>
-                            </intuirr:TORROLIN>",rId,uId,Guid.NewGuid());
+                            </intuirr:TORROLIN>",SecurityElement.Escape(rId),SecurityElement.Escape(uId),Guid.NewGuid());
                     cmGw = new CommunicationManagerGateway();
                     cmGw.SendMessage(tug);
                     Console.WriteLine("{0} RecommendationRewriteService.Send Tug",DateTime.Now);
@@ -132,8 +133,7 @@ namespace Torrolin.FakeComponents
         /// <summary>
         /// Returns the text unchanged if it parses as XML, and otherwise wraps it in a ResponseText
         /// element. For example, "Error: x" becomes &lt;TORROLIN&gt;&lt;ResponseText&gt;Error:
-        /// x&lt;/ResponseText&gt;&lt;/TORROLIN&gt;. Wrapped text is not escaped, so a message
-        /// containing &lt; or &amp; yields malformed XML.
+        /// x&lt;/ResponseText&gt;&lt;/TORROLIN&gt;. Wrapped text is escaped.
         /// </summary>
         private Stream GetResponseXmlFromString(string response)
         {
@@ -144,7 +144,7 @@ namespace Torrolin.FakeComponents
             }
             catch (Exception)
             {
-                return GetStreamFromString(string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", response));
+                return GetStreamFromString(string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?><TORROLIN><ResponseText>{0}</ResponseText></TORROLIN>", SecurityElement.Escape(response)));
             }
         }
         private Stream GetStreamFromString(string value)

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Xml;
 using NHibernate.Criterion;
 using Torrolin.FakeComponents.Entities;
 using Xunit;
@@ -63,9 +64,9 @@ namespace Torrolin.Tests
         {
             string rId = Guid.NewGuid().ToString();
 
-            Programs.PostXml(Fake + "LsoRepositoryService/StoreLso", Programs.Lpm("Lso", "mId=\"m\" uId=\"u1\" rId=\"" + rId + "\""));
+            Programs.PostXml(Fake + "LsoRepositoryService/StoreLso", Programs.Lpm("Lso", "mId=\"m\" uId=\"R&amp;D\" rId=\"" + rId + "\""));
 
-            Assert.NotNull(Programs.Received(null, "LsoResponse", rId));
+            Assert.NotNull(Programs.Received(null, "LsoResponse", rId, "uId=\"R&amp;D\""));
             Assert.Equal("<file>FILE WITH CONTENTS</file>", new WebClient().DownloadString(Fake + "LsoRepositoryService/GetLso?itemId=1"));
         }
 
@@ -75,9 +76,11 @@ namespace Torrolin.Tests
             string rId = Guid.NewGuid().ToString();
 
             Programs.PostXml(Fake + "QueryBuilderService/LsoNotification",
-                             "<intuilsr:TORROLIN xmlns:intuilsr=\"http://www.torrolin.eu/public/intui_DMLsoRepo.xsd\"><intuilsr:LsoResponse uId=\"u1\" rId=\"" + rId + "\"/></intuilsr:TORROLIN>");
+                             "<intuilsr:TORROLIN xmlns:intuilsr=\"http://www.torrolin.eu/public/intui_DMLsoRepo.xsd\"><intuilsr:LsoResponse uId=\"R&amp;D\" rId=\"" + rId + "\"/></intuilsr:TORROLIN>");
 
-            Assert.NotNull(Programs.Received(null, "ReasoningResults", rId));
+            Assert.NotNull(Programs.Received(null, "ReasoningResults", rId, "uId=\"R&amp;D\""));
+            // An error text that holds markup is still answered as XML
+            new XmlDocument().LoadXml(Programs.PostXml(Fake + "QueryBuilderService/LsoNotification", "<a><<b/></a>"));
         }
 
         [Fact]
@@ -86,10 +89,10 @@ namespace Torrolin.Tests
             string rId = Guid.NewGuid().ToString();
 
             Programs.PostXml(Fake + "RecommendationRewriteService/ReasoningResults",
-                             "<intuiqb:TORROLIN xmlns:intuiqb=\"http://www.torrolin.eu/public/intui_DMQB.xsd\"><intuiqb:ReasoningResults uId=\"u1\" rId=\"" + rId + "\"/></intuiqb:TORROLIN>");
+                             "<intuiqb:TORROLIN xmlns:intuiqb=\"http://www.torrolin.eu/public/intui_DMQB.xsd\"><intuiqb:ReasoningResults uId=\"R&amp;D\" rId=\"" + rId + "\"/></intuiqb:TORROLIN>");
 
-            Assert.NotNull(Programs.Received(null, "intuirr:Lore ", rId));
-            Assert.NotNull(Programs.Received(null, "intuirr:Tug ", rId));
+            Assert.NotNull(Programs.Received(null, "intuirr:Lore ", rId, "uId=\"R&amp;D\""));
+            Assert.NotNull(Programs.Received(null, "intuirr:Tug ", rId, "uId=\"R&amp;D\""));
         }
     }
 }
