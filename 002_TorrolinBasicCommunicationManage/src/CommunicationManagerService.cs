@@ -792,6 +792,7 @@ namespace Torrolin.BasicCommunicationManager
         private bool ContentTypeOk(string contentType)
         {
             if (String.IsNullOrEmpty(contentType)) return false;
+            contentType = contentType.Split(';')[0].Trim();
             return contentType.Equals("application/xml", StringComparison.InvariantCultureIgnoreCase) ||
                 contentType.Equals("text/xml", StringComparison.InvariantCultureIgnoreCase);
         }

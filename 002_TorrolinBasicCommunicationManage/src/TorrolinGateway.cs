@@ -78,10 +78,16 @@ namespace Torrolin.BasicCommunicationManager
 				throw new Exception("Component doesn't exist");
 			}
 
-			if (!InitializedComponents.Contains(service.Name))
+			bool initialize;
+			lock (InitializedComponents)
 			{
-				InitializedComponents.Add(service.Name);
+				initialize = !InitializedComponents.Contains(service.Name);
+				if (initialize)
+					InitializedComponents.Add(service.Name);
+			}
 
+			if (initialize)
+			{
 				if (!string.IsNullOrEmpty(service.InitMethodCall))
 				{
 					string[] initMethods = service.InitMethodCall.Split(',');
@@ -182,7 +188,7 @@ namespace Torrolin.BasicCommunicationManager
 								
 								persistedMessage.ResponseContent = dataResponse;
 								persistedMessage.Sent = DateTime.Now;
-								persistedMessage.TimeStamp = DateTime.Today;
+								persistedMessage.TimeStamp = DateTime.Now;
 								persistedMessage.Save();
 							}
 							catch (Exception e)
@@ -194,9 +200,6 @@ namespace Torrolin.BasicCommunicationManager
 							}
 						};
 
-						Thread th = new Thread(methodCaller);
-						th.Start();  
-					  	
 						//return job received answer
 
 						string result = "OK";
@@ -206,8 +209,12 @@ namespace Torrolin.BasicCommunicationManager
 
 						persistedMessage.ResponseContent = result;
 						persistedMessage.Sent = DateTime.Now;
-						persistedMessage.TimeStamp = DateTime.Today;
+						persistedMessage.TimeStamp = DateTime.Now;
 						persistedMessage.Save();
+
+						// Started once the job received answer is stored, so the component's answer is not overwritten
+						Thread th = new Thread(methodCaller);
+						th.Start();  
 
 						return result;
 					}
@@ -229,7 +236,7 @@ namespace Torrolin.BasicCommunicationManager
 				
 				persistedMessage.ResponseContent = response;
 				persistedMessage.Sent = DateTime.Now;
-				persistedMessage.TimeStamp = DateTime.Today;
+				persistedMessage.TimeStamp = DateTime.Now;
 				persistedMessage.Save();
 
 				return response;
@@ -269,7 +276,7 @@ namespace Torrolin.BasicCommunicationManager
 
 			if (param.Type.Equals("Xml", StringComparison.InvariantCultureIgnoreCase))
 			{
-				return new MemoryStream(Encoding.UTF8.GetBytes(retObject.ToString()));
+				return new MemoryStream(Encoding.UTF8.GetBytes(Convert.ToString(retObject)));
 			}
 
 			return retObject;

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using NHibernate.Criterion;
 using Torrolin.BasicCommunicationManager.Entities;
+using Torrolin.BasicCommunicationManager.Util;
 using Xunit;
 
 namespace Torrolin.Tests
@@ -57,6 +59,25 @@ namespace Torrolin.Tests
             string answer = Programs.PostXml(Cm + "TugDelayedResponse", Programs.Lms("Tug", "mId=\"t1\" uId=\"u1\"", "<intuilms:Data name=\"n\" value=\"v\"/>"));
 
             Assert.Contains("<ResponseText>OK</ResponseText>", answer);
+        }
+
+        [Fact]
+        public void XmlWithACharsetIsAccepted()
+        {
+            int status;
+
+            Assert.Contains("<intuilms:LmsProfile mId=\"cs1\"", Programs.Post(Cm + "LMSProfile", "application/xml; charset=utf-8", Programs.Lpm("LmsProfile", "mId=\"cs1\""), out status));
+            Assert.Equal(200, status);
+        }
+
+        [Fact]
+        public void ValidateXmlReportsADocumentThatIsNotWellFormed()
+        {
+            string path = Path.GetTempPath();
+            File.WriteAllText(Path.Combine(path, "a.xsd"), "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"a\"/></xs:schema>");
+
+            Assert.Equal("", XmlUtils.ValidateXml("<a/>", "a.xsd", path));
+            Assert.NotEqual("", XmlUtils.ValidateXml("<a>", "a.xsd", path));
         }
 
         [Fact]

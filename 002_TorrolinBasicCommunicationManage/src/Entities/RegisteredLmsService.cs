@@ -1,5 +1,6 @@
 namespace Torrolin.BasicCommunicationManager.Entities
 {
+	[Castle.ActiveRecord.ActiveRecord]
 	public class RegisteredLmsService : Castle.ActiveRecord.ActiveRecordBase<RegisteredLmsService>
 	{
 		private int _id;

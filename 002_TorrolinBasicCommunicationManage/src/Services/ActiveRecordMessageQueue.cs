@@ -150,8 +150,9 @@ namespace Torrolin.BasicCommunicationManager.Services
                 if (_currentInstance != null)
                     return _currentInstance;
 
-                _currentInstance = new ActiveRecordMessageQueue();
-                _currentInstance.Initialize();
+                var instance = new ActiveRecordMessageQueue();
+                instance.Initialize();
+                _currentInstance = instance;
 
                 return _currentInstance;
             }

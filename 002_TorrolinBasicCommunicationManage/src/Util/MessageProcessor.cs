@@ -181,7 +181,7 @@ namespace Torrolin.BasicCommunicationManager.Util
             }
             catch (Exception ex)
             {
-                Log.Debug(ex.ToString());
+                Log.Error(ex.ToString());
                 return null;
             }
         }

@@ -56,6 +56,7 @@ namespace Torrolin.BasicCommunicationManager.Util
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                xmlError += e.Message;
             }
 
             return xmlError;
