@@ -168,10 +168,10 @@ namespace Torrolin.BasicCommunicationManager
 			{
 				ThreadStart methodCaller = null;
 
-				string methosSubType = string.Empty;
+				string methodSubtype = string.Empty;
 
 				if (wsParams.Count == 1 && method.ParamList.Count == 1 && method.ParamList[0].Value.Equals("[Message]", StringComparison.InvariantCultureIgnoreCase))
-					methosSubType = "PayloadXml";
+					methodSubtype = "PayloadXml";
 
 				Log.InfoFormat("TorrolinGateway.ProcessSendMessage: Sending Message by {0} {1}.{2} ", service.ConnectionType, service.ServiceName, method.Name);
 				Console.WriteLine("TorrolinGateway.ProcessSendMessage: Sending Message by {0} {1}.{2} ", service.ConnectionType, service.ServiceName, method.Name);
@@ -184,7 +184,7 @@ namespace Torrolin.BasicCommunicationManager
 						{
 							try
 							{
-								string dataResponse = wsProxy.ProcessSendMessage(service.EndPoint, service.ServiceName, method.Name, methosSubType, method.ContentType, wsParams, paramTypeList);
+								string dataResponse = wsProxy.ProcessSendMessage(service.EndPoint, service.ServiceName, method.Name, methodSubtype, method.ContentType, wsParams, paramTypeList);
 								
 								persistedMessage.ResponseContent = dataResponse;
 								persistedMessage.Sent = DateTime.Now;
@@ -226,7 +226,7 @@ namespace Torrolin.BasicCommunicationManager
 				}
 
 				
-				string response = wsProxy.ProcessSendMessage(service.EndPoint, service.ServiceName, method.Name, methosSubType, method.ContentType, wsParams, paramTypeList);
+				string response = wsProxy.ProcessSendMessage(service.EndPoint, service.ServiceName, method.Name, methodSubtype, method.ContentType, wsParams, paramTypeList);
 
 				if (persistedMessage == null)
 					return response;

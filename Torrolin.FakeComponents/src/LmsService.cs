@@ -216,7 +216,7 @@ namespace Torrolin.FakeComponents
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
                 XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 
-                // Sigle Learner Node
+                // Single Learner Node
                 XmlNode singleLearnerNode = xmlRequest.SelectSingleNode("/intuilpm:TORROLIN/intuilpm:Learner | /TORROLIN/Learner", xmlnsManager);
                 if (singleLearnerNode != null && singleLearnerNode.Attributes != null)
                 {

@@ -60,15 +60,15 @@ namespace Torrolin.FakeComponents
 
             // The literal holds a "{0}" placeholder, so any literal brace added to this template
             // must be doubled or string.Format will throw.
-            string url = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
+            string message = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                  xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
                                  xmlns:intuilpm=""http://www.torrolin.eu/public/intui_DMLPM.xsd"">    
                                     <intuilpm:Learners mId=""{0}""/>
                                 </intuilpm:TORROLIN>";
             // Each poll gets a fresh message id, for example mId="3f2a...".
-            url = string.Format(url, Guid.NewGuid());
+            message = string.Format(message, Guid.NewGuid());
             // The reply is kept in result but not logged or notified.
-            string result = this.CommunicationManagerGateway.SendMessage(url);
+            string result = this.CommunicationManagerGateway.SendMessage(message);
 
             Console.WriteLine("{0} END LpmService.SendPushWithLearnerPolling", DateTime.Now);
             this.OnNotification(String.Format("{0} END LpmService.SendPushWithLearnerPolling", DateTime.Now));
@@ -81,7 +81,7 @@ namespace Torrolin.FakeComponents
 
             // Both messages below carry the same fixed uId and mId, so repeated calls send
             // identical content.
-            string url = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
+            string lore = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                  xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
                                  xmlns:intuilpm=""http://www.torrolin.eu/public/intui_DMLPM.xsd"">    
                                     <intuilpm:Lore uId=""usr0001"" mId=""12345678-1234-abcd-ef12-123456789012"">
@@ -91,9 +91,9 @@ namespace Torrolin.FakeComponents
                                 </intuilpm:TORROLIN>";
             // The Lore priorities are sent before the Tug message; the Tug is sent only if this
             // call returns without throwing.
-            this.CommunicationManagerGateway.SendMessage(url);
+            this.CommunicationManagerGateway.SendMessage(lore);
 
-            string tugUrl = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
+            string tug = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                              xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
                              xmlns:intuilpm=""http://www.torrolin.eu/public/intui_DMLPM.xsd"">
                                 <intuilpm:Tug uId=""usr0001"" mId=""12345678-1234-abcd-ef12-123456789012"">
@@ -101,7 +101,7 @@ namespace Torrolin.FakeComponents
                                     <intuilpm:MData>Good Morning, dear Learner!</intuilpm:MData>
                                 </intuilpm:Tug>
                             </intuilpm:TORROLIN>";
-            this.CommunicationManagerGateway.SendMessage(tugUrl);
+            this.CommunicationManagerGateway.SendMessage(tug);
 
             Console.WriteLine("{0} END LpmService.SendTugLoreRequest", DateTime.Now);
             this.OnNotification(String.Format("{0} END LpmService.SendTugLoreRequest", DateTime.Now));
@@ -112,14 +112,14 @@ namespace Torrolin.FakeComponents
             Console.WriteLine("{0} END LpmService.SendLmsProfileRequest", DateTime.Now);
             this.OnNotification(String.Format("{0} INI LpmService.SendLmsProfileRequest", DateTime.Now));
 
-            string url = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
+            string message = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                              xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
                              xmlns:intuilpm=""http://www.torrolin.eu/public/intui_DMLPM.xsd"">
                                 <intuilpm:LmsProfile mId=""12345678-1234-abcd-ef12-123456789012""/>
                             </intuilpm:TORROLIN>";
 
             // The reply is written to the console only, not passed to OnNotification.
-            string result = CommunicationManagerGateway.SendMessage(url);
+            string result = CommunicationManagerGateway.SendMessage(message);
 
             Console.WriteLine("{0} LpmService.SendLmsProfileRequest: Result: {1}", DateTime.Now, result);
             this.OnNotification(String.Format("{0} END LpmService.SendLmsProfileRequest", DateTime.Now));
@@ -129,7 +129,7 @@ namespace Torrolin.FakeComponents
             Console.WriteLine("{0} INI LpmService.SendLoMappingRequest", DateTime.Now);
             this.OnNotification(String.Format("{0} INI LpmService.SendLoMappingRequest", DateTime.Now));
 
-            string url = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
+            string message = @"<intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                              xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
                              xmlns:intuilpm=""http://www.torrolin.eu/public/intui_DMLPM.xsd"">
                                 <intuilpm:LoMapping mId=""12345678-1234-abcd-ef12-123456789012"">
@@ -139,7 +139,7 @@ namespace Torrolin.FakeComponents
 
             // This method only writes to the console at the end, so no END notification is saved
             // or broadcast for it.
-            string result = CommunicationManagerGateway.SendMessage(url);
+            string result = CommunicationManagerGateway.SendMessage(message);
 
             Console.WriteLine("{0} LpmService.SendLoMappingRequest: Result: {1}", DateTime.Now, result);
             Console.WriteLine("{0} END LpmService.SendLoMappingRequest", DateTime.Now);
@@ -189,7 +189,7 @@ namespace Torrolin.FakeComponents
                     // Placeholder order here is rId={0}=learner mId, uId={1}=learner uId,
                     // mId={2}=new Guid; the incoming mId becomes the request id of the outgoing
                     // UseEnv.
-                    string url =
+                    string message =
                         String.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
                                 <intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                     xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
@@ -200,7 +200,7 @@ namespace Torrolin.FakeComponents
 	                                </intuilpm:UseEnv>
                                 </intuilpm:TORROLIN>", SecurityElement.Escape(learnerMId), SecurityElement.Escape(learnerUId), Guid.NewGuid());
 
-                    this.CommunicationManagerGateway.SendMessage(url);
+                    this.CommunicationManagerGateway.SendMessage(message);
 
                     Console.WriteLine("{0} END LpmService.PushLearnerUpdate", DateTime.Now);
                     // The END notification text names LearnerUpdate although the console line
@@ -244,7 +244,7 @@ namespace Torrolin.FakeComponents
                     // Arguments map to uId={0}=learner uId, mId={1}=new Guid, rId={2}=incoming
                     // mId, which gives the same result as PushLearnerUpdate with a different
                     // argument order.
-                    string url =
+                    string message =
                         String.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
                                 <intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                     xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
@@ -255,7 +255,7 @@ namespace Torrolin.FakeComponents
 	                                </intuilpm:UseEnv>
                                 </intuilpm:TORROLIN>", SecurityElement.Escape(learnerUId), Guid.NewGuid(), SecurityElement.Escape(learnerMId));
 
-                    this.CommunicationManagerGateway.SendMessage(url);
+                    this.CommunicationManagerGateway.SendMessage(message);
 
                     Console.WriteLine("{0} END LpmService.LearnerUpdate", DateTime.Now);
                     this.OnNotification(String.Format("{0} END LpmService.LearnerUpdate", DateTime.Now));
@@ -330,7 +330,7 @@ namespace Torrolin.FakeComponents
 
                     // The three ids are echoed back unchanged in an Lso message with fixed
                     // placeholder file content.
-                    string url =
+                    string message =
                         String.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
                                             <intuilpm:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                              xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLPM.xsd http://www.torrolin.de/public/intui_DMLPM.xsd""
@@ -340,7 +340,7 @@ namespace Torrolin.FakeComponents
                                                     <intuilpm:LsoFile><![CDATA[ file content goes here ]]></intuilpm:LsoFile>
                                                 </intuilpm:Lso>
                                              </intuilpm:TORROLIN>", SecurityElement.Escape(learnerMId), SecurityElement.Escape(learnerUId), SecurityElement.Escape(learnerRId));
-                    this.CommunicationManagerGateway.SendMessage(url);
+                    this.CommunicationManagerGateway.SendMessage(message);
 
                     Console.WriteLine("{0} END LpmService.Use", DateTime.Now);
                     this.OnNotification(String.Format("{0} END LpmService.Use", DateTime.Now));

@@ -36,7 +36,7 @@ namespace Torrolin.FakeComponents
                     string uId = lso.Attributes["uId"].Value;
 
                     // mId is a new Guid, and lsoFileUri is always the fixed text "getLsoUri".
-                    string url =
+                    string message =
                         String.Format(@"<intuilsr:TORROLIN xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance""
                                  xsi:schemaLocation=""http://www.torrolin.eu/public/intui_DMLsoRepo.xsd http://www.torrolin.de/public/intui_DMLsoRepo.xsd""
                                  xmlns:intuilsr=""http://www.torrolin.eu/public/intui_DMLsoRepo.xsd"">    
@@ -45,7 +45,7 @@ namespace Torrolin.FakeComponents
                     // A new gateway is created per message because this service keeps no gateway
                     // of its own.
                     var communicationManagerGateway = new CommunicationManagerGateway();
-                    communicationManagerGateway.SendMessage(url);
+                    communicationManagerGateway.SendMessage(message);
                 }
 
                 Console.WriteLine("{0} END LsoRepositoryService.StoreLso", DateTime.Now);

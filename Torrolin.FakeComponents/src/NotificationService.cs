@@ -24,7 +24,7 @@ namespace Torrolin.FakeComponents
             }
         }
 
-        public static void AddSubcriber(INotificatorSubscriber subscriber)
+        public static void AddSubscriber(INotificatorSubscriber subscriber)
         {
             Subscribers.Add(subscriber);
         }

@@ -24,7 +24,7 @@ namespace Torrolin.FakeComponents
 
         public static IList<WebServiceHost> Start()
         {
-            NotificationService.AddSubcriber(new ConsoleSubscriber());
+            NotificationService.AddSubscriber(new ConsoleSubscriber());
             new LmsService().InitializeServices();
             new LpmService().InitializeServices();
             new TorrolinEngineService().InitializeServices();
