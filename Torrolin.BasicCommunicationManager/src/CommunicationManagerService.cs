@@ -8,8 +8,7 @@ using System.Text;
 using System.Xml;
 using Torrolin.BasicCommunicationManager.Util;
 using Torrolin.DynamicWebServiceProxy.Core.Entities;
-using Log=log4net.ILog;
-using LogManager=log4net.LogManager;
+using log4net;
 
 namespace Torrolin.BasicCommunicationManager
 {
@@ -21,7 +20,7 @@ namespace Torrolin.BasicCommunicationManager
         /// <summary>
         /// The LOGGER instance that handles CommunicationManagerService Class.
         /// </summary>
-        private static readonly Log Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         public void InitializeServices()
         {

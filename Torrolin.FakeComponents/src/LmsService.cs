@@ -104,8 +104,7 @@ namespace Torrolin.FakeComponents
             try
             {
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
-                XmlNamespaceManager xmlnsManager;
-                xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
+                XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 // The union matches the element both in the intuilpm namespace and without a
                 // namespace, so clients may send either form.
                 XmlNode lmsProfileNode = xmlRequest.SelectSingleNode("/intuilpm:TORROLIN/intuilpm:LmsProfile | /TORROLIN/LmsProfile", xmlnsManager);
@@ -163,8 +162,7 @@ namespace Torrolin.FakeComponents
             try
             {
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
-                XmlNamespaceManager xmlnsManager;
-                xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
+                XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 XmlNode loMappingNode = xmlRequest.SelectSingleNode("/intuilpm:TORROLIN/intuilpm:LoMapping | /TORROLIN/LoMapping", xmlnsManager);
                 if (loMappingNode != null && loMappingNode.Attributes != null)
                 {
@@ -354,14 +352,12 @@ namespace Torrolin.FakeComponents
             try
             {
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
-                XmlNamespaceManager xmlnsManager;
-                xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
+                XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 XmlNode loreNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Lore | /intuilpm:TORROLIN/intuilpm:Lore | /TORROLIN/Lore", xmlnsManager);
                 if (loreNode != null && loreNode.Attributes != null)
                 {
-                    string mId, uId;
-                    mId = loreNode.Attributes["mId"].Value;
-                    uId = loreNode.Attributes["uId"].Value;
+                    string mId = loreNode.Attributes["mId"].Value;
+                    string uId = loreNode.Attributes["uId"].Value;
 
                     string response =
                         string.Format(
@@ -400,14 +396,12 @@ namespace Torrolin.FakeComponents
             try
             {
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
-                XmlNamespaceManager xmlnsManager;
-                xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
+                XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 XmlNode authNode = xmlRequest.SelectSingleNode("/intuilpm:TORROLIN/intuilpm:Authentication | /TORROLIN/Authentication", xmlnsManager);
                 if (authNode != null && authNode.Attributes != null)
                 {
-                    string mId, uId;
-                    mId = authNode.Attributes["mId"].Value;
-                    uId = authNode.Attributes["uId"].Value;
+                    string mId = authNode.Attributes["mId"].Value;
+                    string uId = authNode.Attributes["uId"].Value;
                     string response =
                         string.Format(
                             @"<?xml version=""1.0"" encoding=""UTF-8""?>
@@ -451,8 +445,7 @@ namespace Torrolin.FakeComponents
             try
             {
                 XmlDocument xmlRequest = XmlMessageProcessor.Load(request);
-                XmlNamespaceManager xmlnsManager;
-                xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
+                XmlNamespaceManager xmlnsManager = CreateXmlNamespaceManager(xmlRequest);
                 XmlNode tugNode = xmlRequest.SelectSingleNode("/intuirr:TORROLIN/intuirr:Tug | /intuilpm:TORROLIN/intuilpm:Tug | /TORROLIN/Tug", xmlnsManager);
                 if (tugNode != null && tugNode.Attributes != null)
                 {

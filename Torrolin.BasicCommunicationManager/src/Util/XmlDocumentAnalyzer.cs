@@ -1,6 +1,7 @@
 namespace Torrolin.BasicCommunicationManager.Util
 {
     using System;
+    using System.Linq;
     using System.Xml;
 
     /// <summary>
@@ -27,7 +28,7 @@ namespace Torrolin.BasicCommunicationManager.Util
             if (!String.IsNullOrEmpty(messageType.XPathRecognition))
                 match = (match == null || match.Value) && XmlDocumentMatchesXPath(messageType.XPathRecognition, xmlDocument, xmlNamespaceManager);
 
-            return match != null && ((bool)match);
+            return match != null && match.Value;
         }
 
         public bool XmlDocumentRouteMatch(XmlDocument xmlDocument, Torrolin.DynamicWebServiceProxy.Core.Entities.TorrolinRoute route)
@@ -48,7 +49,7 @@ namespace Torrolin.BasicCommunicationManager.Util
             if (!String.IsNullOrEmpty(route.XPathRecognition))
                 match = (match == null || match.Value) && XmlDocumentMatchesXPath(route.XPathRecognition, xmlDocument, xmlNamespaceManager);
 
-            return match != null && ((bool)match);
+            return match != null && match.Value;
         }
 
         public static string GetXPathNodeValue(string nodeXPath, XmlDocument xmlDocument)
@@ -137,13 +138,11 @@ namespace Torrolin.BasicCommunicationManager.Util
                         string schemaLocation = schemaLocationAttributeNode.Value;
 
                         string[] schemaLocationParts =
-                            schemaLocation.Split(((char[])null));
+                            schemaLocation.Split();
 
-                        return System.Linq.Enumerable.Any(
-                                                            System.Linq.Enumerable.Where(
-                                                                                        schemaLocationParts,
-                                                                                        part => part.EndsWith(".xsd")),
-                                                            part => part == recognitionSchema);
+                        return schemaLocationParts
+                            .Where(part => part.EndsWith(".xsd"))
+                            .Any(part => part == recognitionSchema);
                     }
                 }
                 else
@@ -198,9 +197,7 @@ namespace Torrolin.BasicCommunicationManager.Util
             var torrolinConfiguration = Torrolin.DynamicWebServiceProxy.Core.Entities.TorrolinConfiguration.GetConfiguration();
 
             foreach (Torrolin.DynamicWebServiceProxy.Core.Entities.TorrolinDefaultNamespace defaultNamespace in
-                System.Linq.Enumerable.Where(
-                                            torrolinConfiguration.DefaultNamespaces,
-                                            defaultNamespace => !xmlNamespaceManager.HasNamespace(defaultNamespace.Prefix)))
+                torrolinConfiguration.DefaultNamespaces.Where(defaultNamespace => !xmlNamespaceManager.HasNamespace(defaultNamespace.Prefix)))
             {
                 xmlNamespaceManager.AddNamespace(defaultNamespace.Prefix, defaultNamespace.Value);
             }

@@ -43,7 +43,6 @@ namespace Torrolin.BasicCommunicationManager.Util
                                         XmlSchemaValidationFlags.ProcessIdentityConstraints;
 
                 var strReader = new System.IO.StringReader(xmlDocumentString);
-#pragma warning disable 168
                 using (var reader = XmlReader.Create(strReader, rs))
                 {
                     while (reader.Read())
@@ -51,7 +50,6 @@ namespace Torrolin.BasicCommunicationManager.Util
                         // do nothing, see that the document is valid
                     }
                 }
-#pragma warning restore 168
             }
             catch (Exception e)
             {
@@ -72,13 +70,11 @@ namespace Torrolin.BasicCommunicationManager.Util
             xmlReaderSettings.MaxCharactersFromEntities = 10000000L;
             xmlReaderSettings.ValidationType = ValidationType.None;
 
-#pragma warning disable 168
             using (var reader = XmlReader.Create(new System.IO.StringReader(contentXml), xmlReaderSettings))
             {
                 xmlDocument.XmlResolver = null;
                 xmlDocument.Load(reader);
             }
-#pragma warning restore 168
 
             return xmlDocument;
         }
